@@ -65,6 +65,8 @@ namespace KNmBasesServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             CheckLogin();
+            if (CommandText == null)
+                throw new FaultException("Falta el texto del comando.");
             string[] records;
             lock (Providers)
             {
@@ -175,9 +177,8 @@ namespace KNmBasesServer
         public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
         {
             MessageFault mf = MessageFault.CreateFault(new FaultCode("Receiver"), new FaultReason(error.Message));
-            Message request = OperationContext.Current.RequestContext.RequestMessage;
             fault = Message.CreateMessage(version, mf, "http://www.w3.org/2005/08/addressing/soap/fault");
-            fault.Headers.RelatesTo = request.Headers.MessageId;
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
 
         public void AddBindingParameters(ServiceDescription description, ServiceHostBase host, Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters)
