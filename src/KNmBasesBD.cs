@@ -82,7 +82,7 @@ namespace KNmBasesBD
         /// Rebuilds the channel from the last values given to Set_Appserver and sends the last
         /// ProgramLogin input again, so the new session is logged in before the failed call is
         /// retried. Both must have been called once first. Only a nonzero login result turns into a
-        /// COMException carrying the server's error text.
+        /// COMException carrying the login's error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -96,7 +96,8 @@ namespace KNmBasesBD
             g_valueA = valueA;
             g_valueB = valueB;
             // Keeps both values so InicializaServer can rebuild the channel later. Each call
-            // replaces the channel held in com.
+            // closes, as Dispose does, and replaces the channel held in com.
+            Dispose();
             com = new KactusDiscovery.ServiceWrapper<IKNmBasesWCF>(valueA, valueB).Channel;
         }
 
@@ -339,19 +340,18 @@ namespace KNmBasesBD
             }
             catch (CommunicationException ex)
             {
-                // A communication failure or timeout during login returns 0 with the exception
-                // text in p_txtError and 0 in p_data_out. Since InicializaServer only treats
-                // nonzero as failure, a re-login that fails this way does not throw there, and the
-                // retried call runs on the new channel.
+                // A communication failure or timeout during login returns -1 with the exception
+                // text in p_txtError and 0 in p_data_out, so InicializaServer treats a re-login
+                // that fails this way as a failed login and throws.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (Exception ex)
             {
@@ -577,15 +577,22 @@ namespace KNmBasesBD
             //Cierra la conexión del WCF.
             if (com != null)
             {
-                // WCF throws if Close is called on a faulted channel, so a faulted channel is
-                // aborted instead.
+                // WCF throws if Close is called on a faulted channel, or on one that lost its
+                // connection, so such a channel is aborted instead.
                 if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
                     ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((IClientChannel)com).Close();
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
             }
         }

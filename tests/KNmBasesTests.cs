@@ -58,14 +58,16 @@ namespace KNmBasesBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ReturnsZeroWithTheErrorTextWhenTheConnectionFails()
+        public void ProgramLogin_FailsWithTheErrorTextWhenTheConnectionFails_AndSoDoesTheReconnect()
         {
             KNmBases bases = Open("127.0.0.1:1");
-            object dataOut;
+            object dataOut, ownerData = "";
             string error;
-            Assert.Equal(0, bases.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
+            int errorCount;
+            Assert.NotEqual(0, bases.ProgramLogin(new object[] { "ana", "secreto" }, out dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.False(string.IsNullOrEmpty(error));
+            Assert.Throws<COMException>(() => bases.AS_ApplyUpdates("leer", "Ana", 0, out errorCount, ref ownerData));
         }
 
         [Fact]
@@ -238,8 +240,6 @@ namespace KNmBasesBD.Tests
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             Assert.Equal("ana", ((object[])dataOut)[1]);
             Assert.StartsWith(NoConnection, Assert.Throws<COMException>(() => other.AS_GetProviderNames()).Message);
-            // Its channel lost the connection, so closing it would throw.
-            opened.Remove(other);
         }
     }
 }
