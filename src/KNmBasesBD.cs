@@ -88,7 +88,7 @@ namespace KNmBasesBD
         {
             Set_Appserver(g_valueA, g_valueB);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
-                throw (new System.Runtime.InteropServices.COMException(g_Txterror));
+                throw new COMException(g_Txterror);
         }
 
         public void Set_Appserver(string valueA, string valueB)
@@ -247,7 +247,7 @@ namespace KNmBasesBD
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -269,11 +269,9 @@ namespace KNmBasesBD
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            object pRow = Row;
-
             try
             {
-                return com.AS_RowRequest(ProviderName, pRow, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -480,8 +478,7 @@ namespace KNmBasesBD
             {
                 object[] datIN = (object[])pDataIN;
 
-                int res = com.GenerarRMT(datIN);
-                return res;
+                return com.GenerarRMT(datIN);
             }
             catch (FaultException ex)
             {
